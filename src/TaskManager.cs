@@ -142,6 +142,7 @@ namespace Talmevik.MultiThreadProgressDialog
             if (_tasks.Count > 0 && _cancel == false && _error == false)
             {
                 BaseTask t = _tasks.Dequeue();
+                t.OnCompleted -= new EventHandler(OnCompleted);
                 t.OnCompleted += new EventHandler(OnCompleted);
                 this.CurrentTask = t;
                 t.Start();
@@ -174,7 +175,7 @@ namespace Talmevik.MultiThreadProgressDialog
                         {
                             // CurrentTask is the task that failed, since it was set before that
                             // task started.
-                            OnError(this, new TaskEventArgs(this.CurrentTask));
+                            OnError(this, new TaskEventArgs(this.CurrentTask) { Exception = _exception });
                         }
                     }
                 }

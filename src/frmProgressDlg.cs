@@ -23,8 +23,7 @@ namespace Talmevik.MultiThreadProgressDialog
         }
 
         /// <summary>
-        /// Abort marks failure; the exception is on the manager's Exception property, not in these
-        /// args.
+        /// Abort marks failure; the args carry the failed task and its exception.
         /// </summary>
         private void progressCtrl1_OnError(object sender, TaskEventArgs e)
         {
