@@ -3,7 +3,7 @@ namespace Talmevik.MultiThreadProgressDialog
     partial class frmProgressDlg
     {
         private System.ComponentModel.IContainer components = null;
-        private System.Windows.Forms.Button btCanccel;
+        private System.Windows.Forms.Button btCancel;
         private ProgressCtrl progressCtrl1;
 
         protected override void Dispose(bool disposing)
@@ -17,19 +17,19 @@ namespace Talmevik.MultiThreadProgressDialog
 
         private void InitializeComponent()
         {
-            this.btCanccel = new System.Windows.Forms.Button();
+            this.btCancel = new System.Windows.Forms.Button();
             this.progressCtrl1 = new ProgressCtrl();
             this.SuspendLayout();
             // 
-            // btCanccel
+            // btCancel
             // 
-            this.btCanccel.Location = new System.Drawing.Point(358, 25);
-            this.btCanccel.Name = "btCanccel";
-            this.btCanccel.Size = new System.Drawing.Size(68, 23);
-            this.btCanccel.TabIndex = 3;
-            this.btCanccel.Text = "&Cancel";
-            this.btCanccel.UseVisualStyleBackColor = true;
-            this.btCanccel.Click += new System.EventHandler(this.btCanccel_Click);
+            this.btCancel.Location = new System.Drawing.Point(358, 25);
+            this.btCancel.Name = "btCancel";
+            this.btCancel.Size = new System.Drawing.Size(68, 23);
+            this.btCancel.TabIndex = 3;
+            this.btCancel.Text = "&Cancel";
+            this.btCancel.UseVisualStyleBackColor = true;
+            this.btCancel.Click += new System.EventHandler(this.btCancel_Click);
             // 
             // progressCtrl1
             // 
@@ -46,7 +46,7 @@ namespace Talmevik.MultiThreadProgressDialog
             this.ClientSize = new System.Drawing.Size(428, 55);
             this.ControlBox = false;
             this.Controls.Add(this.progressCtrl1);
-            this.Controls.Add(this.btCanccel);
+            this.Controls.Add(this.btCancel);
             this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedToolWindow;
             this.Name = "frmProgressDlg";
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;

@@ -43,7 +43,7 @@ namespace Talmevik.MultiThreadProgressDialog
         /// Closes with Cancel at once; the running task still finishes, and the manager then stops
         /// without dequeuing more.
         /// </summary>
-        private void btCanccel_Click(object sender, EventArgs e)
+        private void btCancel_Click(object sender, EventArgs e)
         {
             progressCtrl1.Cancel();
             DialogResult = DialogResult.Cancel;
