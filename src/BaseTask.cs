@@ -102,12 +102,12 @@ namespace Talmevik.MultiThreadProgressDialog
                     _boss.PercentCompleted += this.Factor;
                 }
             }
-            catch(Exception ez)
+            catch(Exception ex)
             {
                 if (_boss != null)
                 {
                     _boss.Error = true;
-                    _boss.Exception = ez;
+                    _boss.Exception = ex;
                 }
             }
         }
